@@ -166,8 +166,8 @@ namespace QuickCrypt
         }
        
         /// <summary>
-        /// Returns "xx" on cancel. MainForm treats "xx" as the marker for missing settings, so a
-        /// cancelled pick saves that marker.
+        /// Returns "xx" on cancel, the marker MainForm treats as a missing setting, so the browse
+        /// buttons then keep the text that is already there.
         /// </summary>
         public string pathData()
         {            
@@ -208,14 +208,18 @@ namespace QuickCrypt
         private void ButSearchTruePath_Click(object sender, EventArgs e)
         {
             //TruePath        
-            textBoxTruePath.Text = pathData();
+            string folder = pathData();
+            if (folder != "xx")
+                textBoxTruePath.Text = folder;
             
         }
 
         private void ButSearchImgPath_Click(object sender, EventArgs e)
         {
             //Image  
-            textBoxImgPath.Text = fileData();
+            string file = fileData();
+            if (file != "xx")
+                textBoxImgPath.Text = file;
         }
 
 

@@ -50,7 +50,8 @@ public class JobTests : IDisposable
     /// <summary>
     /// Runs a job while a timer answers the modal windows it opens: each message box's text is
     /// noted and the box closed; each Config dialog is noted as "Config", handed to onConfig and
-    /// closed if still open. What onConfig throws is thrown again once the job is done.
+    /// closed if still open; any other window is noted by its title and closed (cancelled). What
+    /// onConfig throws is thrown again once the job is done.
     /// </summary>
     static List<string> Answering(Action job, Action<Config> onConfig = null)
     {
@@ -66,7 +67,7 @@ public class JobTests : IDisposable
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && handled.Add(f)).ToList())
                 {
                     var config = form as Config;
-                    seen.Add(config != null ? "Config" : (string)text.GetValue(form));
+                    seen.Add(config != null ? "Config" : text.DeclaringType.IsInstanceOfType(form) ? (string)text.GetValue(form) : form.Text);
                     try { if (config != null && onConfig != null) onConfig(config); }
                     catch (Exception e) { failure = failure ?? e; }
                     if (!form.IsDisposed && form.Visible) form.Close();
@@ -134,6 +135,14 @@ public class JobTests : IDisposable
         Assert.Equal(Container, main.CyptDataFileName);
         Assert.Equal("Q:", main.path);
         Assert.Equal("true", main.CloseOnDeCrypt);
+
+        // Cancelled browse dialogs keep the paths already there.
+        var again = new Config();
+        again.Show();
+        Assert.Equal("select any folder", Answering(Get<Button>(again, "ButSearchTruePath").PerformClick).Last());
+        Assert.Equal("selected a new file", Answering(Get<Button>(again, "ButSearchImgPath").PerformClick).Last());
+        Assert.Equal(Stubs, Get<TextBox>(again, "textBoxTruePath").Text);
+        Assert.Equal(Container, Get<TextBox>(again, "textBoxImgPath").Text);
     }
 
     [Fact]
