@@ -160,7 +160,7 @@ namespace QuickCrypt
      
         /// <summary>
         /// Dismounts all volumes via /d; it does not wait for the process before exiting or
-        /// re-enabling.
+        /// re-enabling. If truecrypt.exe can't be started it says so and does neither.
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
@@ -169,7 +169,15 @@ namespace QuickCrypt
             Dismounter = new Process();
             Dismounter.StartInfo.Arguments = @"/d /s /q";
             Dismounter.StartInfo.FileName = TrueCryptEXE;
-            Dismounter.Start();
+            try
+            {
+                Dismounter.Start();
+            }
+            catch
+            {
+                MessageBox.Show("TrueImage.exe can not be found");
+                return;
+            }
             
             //Sets of the config if close of after that teh Form            
             if (CloseOnDeCrypt.ToLower() == "true")           

@@ -207,6 +207,11 @@ public class JobTests : IDisposable
         var main = Shown(new MainForm());
         var crypt = Get<Button>(main, "button1");
         Answering(crypt.PerformClick);
+        string truecrypt = main.TrueCryptEXE;
+        main.TrueCryptEXE = Path.Combine(Stubs, "missing.exe");
+        Assert.Equal(new[] { "TrueImage.exe can not be found" }, Answering(Get<Button>(main, "button2").PerformClick));
+        Assert.False(crypt.Enabled);
+        main.TrueCryptEXE = truecrypt;
         Get<Button>(main, "button2").PerformClick();
         for (int i = 0; i < 100 && Directory.Exists(Drive); i++) System.Threading.Thread.Sleep(50);
         Assert.False(Directory.Exists(Drive));
