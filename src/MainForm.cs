@@ -74,9 +74,9 @@ namespace QuickCrypt
         public bool checkVorgaben()
         {
 
-            // Minimal length check: a drive letter needs at least "F:" (2 characters). Empty
-            // fields from a recreated file fail here.
-            if (path.Length < 2 || TrueCryptEXE.Length < 3 || CyptDataFileName.Length < 3 )//Wenn ein Feld nicht ausgefuellt ist Fehler
+            // Minimal length check: a drive letter needs at least "F:" (2 characters), the
+            // TrueCrypt folder 3 before "\truecrypt.exe". Empty fields from a recreated file fail here.
+            if (path.Length < 2 || TrueCryptEXE.Length < 3 + @"\truecrypt.exe".Length || CyptDataFileName.Length < 3 )//Wenn ein Feld nicht ausgefuellt ist Fehler
             {
                 MessageBox.Show("Required data is not configured correctly");
                 OpenConfig();
