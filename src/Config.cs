@@ -30,7 +30,7 @@ namespace QuickCrypt
         /// missing, the null node throws and the catch rewrites an empty Config.xml, so every field
         /// is blank on next open.
         /// </summary>
-        public void readDate()	//Liesst Vergangene Daten aus XML
+        public void readData()	//Liesst Vergangene Daten aus XML
         {
             try
             {
@@ -67,7 +67,7 @@ namespace QuickCrypt
         public Config()
         {
             InitializeComponent();
-            readDate(); //Liesst vorhandene Daten aus dem XML ein und setzt diese zurueck in den Textbox
+            readData(); //Liesst vorhandene Daten aus dem XML ein und setzt diese zurueck in den Textbox
         }
 
         /// <summary>
