@@ -20,7 +20,7 @@ namespace QuickCrypt
         /// </summary>
         public string path;
         public string TrueCryptEXE;
-        public string CyptDataFileName;
+        public string CryptDataFileName;
         public string CloseOnDeCrypt;
                
         public DataIO DatenIO = new DataIO();
@@ -54,10 +54,10 @@ namespace QuickCrypt
             //Lese die Daten aus den 3 Variablen aus der XML Datei und setzt sie in die Variablen
             path = DatenIO.readData("Drive4Img");
             TrueCryptEXE = DatenIO.readData("ThueImagePath");
-            CyptDataFileName = DatenIO.readData("ImageFile");
+            CryptDataFileName = DatenIO.readData("ImageFile");
             CloseOnDeCrypt = DatenIO.readData("CloseOnDecrypt");
              //Wenn etwas Fehlt gibt es einen Error
-             if (path == "xx" || TrueCryptEXE == "xx" || CyptDataFileName == "xx" || CloseOnDeCrypt=="xx")
+             if (path == "xx" || TrueCryptEXE == "xx" || CryptDataFileName == "xx" || CloseOnDeCrypt=="xx")
                 {
                     OpenConfig();
                     return false; // gibt false zurueich damit man nochmal versucht es zu bauen.
@@ -76,7 +76,7 @@ namespace QuickCrypt
 
             // Minimal length check: a drive letter needs at least "F:" (2 characters), the
             // TrueCrypt folder 3 before "\truecrypt.exe". Empty fields from a recreated file fail here.
-            if (path.Length < 2 || TrueCryptEXE.Length < 3 + @"\truecrypt.exe".Length || CyptDataFileName.Length < 3 )//Wenn ein Feld nicht ausgefuellt ist Fehler
+            if (path.Length < 2 || TrueCryptEXE.Length < 3 + @"\truecrypt.exe".Length || CryptDataFileName.Length < 3 )//Wenn ein Feld nicht ausgefuellt ist Fehler
             {
                 MessageBox.Show("Required data is not configured correctly");
                 OpenConfig();
@@ -106,7 +106,7 @@ namespace QuickCrypt
             if (!Directory.Exists(path))
             {
                 fi = null;
-                fi = new FileInfo(CyptDataFileName);
+                fi = new FileInfo(CryptDataFileName);
                 CryptMounter = new Process();
 
                 //IDNummer holt sich die Nummer des Drives wo der Pfad Lautet 

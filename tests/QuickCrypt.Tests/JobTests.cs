@@ -100,7 +100,7 @@ public class JobTests : IDisposable
         Assert.Empty(Answering(() => main = new MainForm()));
         Assert.Equal("F:", main.path);
         Assert.Equal(@"C:\Tools\truecrypt.exe", main.TrueCryptEXE);
-        Assert.Equal(@"C:\data\box.tc", main.CyptDataFileName);
+        Assert.Equal(@"C:\data\box.tc", main.CryptDataFileName);
         Assert.Equal("false", main.CloseOnDeCrypt);
     }
 
@@ -132,7 +132,7 @@ public class JobTests : IDisposable
             Get<Button>(config, "buttonSave").PerformClick();
         });
         Assert.Equal(Stubs + @"\truecrypt.exe", main.TrueCryptEXE);
-        Assert.Equal(Container, main.CyptDataFileName);
+        Assert.Equal(Container, main.CryptDataFileName);
         Assert.Equal("Q:", main.path);
         Assert.Equal("true", main.CloseOnDeCrypt);
 
