@@ -94,8 +94,7 @@ namespace QuickCrypt
             Process Explorer;
 
             // Stops before any key presses or disabling if the settings are unusable.
-            bool isusable = checkVorgaben();
-            if (!isusable) return;
+            if (!checkVorgaben()) return;
 
             //Ein Tabdruck damit als erstes Textfeld das PasswortFeld ist.
             SendKeys.SendWait("{TAB}");
@@ -105,7 +104,6 @@ namespace QuickCrypt
             // ABER Das Drive ist nich vorhanden und dann fange ich an zu mounten
             if (!Directory.Exists(path))
             {
-                fi = null;
                 fi = new FileInfo(CryptDataFileName);
                 CryptMounter = new Process();
 
